@@ -149,8 +149,11 @@ namespace Android.OS
         public static void Run(long millis)
         {
             long end = now + millis;
-            for (var m = queue.OrderBy(x => x.At).FirstOrDefault(); m.Run != null && m.At <= end; m = queue.OrderBy(x => x.At).FirstOrDefault())
+            while (queue.Count > 0)
             {
+                var m = queue.OrderBy(x => x.At).First();
+                if (m.At > end)
+                    break;
                 queue.Remove(m);
                 now = m.At;
                 try
