@@ -105,9 +105,9 @@ namespace Android.Webkit
                 Console.WriteLine($"{url} <- app {response.MimeType}, {data.Length} bytes");
             }
             else if (root != null && System.Uri.TryCreate(url, UriKind.Absolute, out var uri)
-                && File.Exists(root = System.IO.Path.Combine(root, uri.Host + uri.AbsolutePath + (uri.AbsolutePath.EndsWith('/') ? "index.html" : ""))))
+                && System.IO.Path.Combine(root, uri.Host + uri.AbsolutePath + (uri.AbsolutePath.EndsWith('/') ? "index.html" : "")) is var file && File.Exists(file))
             {
-                data = File.ReadAllBytes(root);
+                data = File.ReadAllBytes(file);
                 Console.WriteLine($"{url} <- network, {data.Length} bytes");
             }
             else
