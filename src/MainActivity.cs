@@ -54,13 +54,18 @@ namespace Wormate
         }
         AdView adView;
         InterstitialAd mInterstitialAd;
+        Handler handler;
 
         /// <summary>
         /// Both ads are null-checked because the interstitial only exists once the one-minute delay
-        /// in OnCreate has run.
+        /// in OnCreate has run; a delay still pending is cancelled, and the crash handlers removed.
         /// </summary>
         protected override void OnDestroy()
         {
+            handler?.RemoveCallbacksAndMessages(null);
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskSchedulerOnUnobservedTaskException;
+            AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
             adView?.Destroy();
             mInterstitialAd?.Dispose();
             base.OnDestroy();
@@ -109,9 +114,10 @@ namespace Wormate
 
             /// <summary>
             /// Holds one verdict per exact URL string, so AdBlocker.isAd runs once per URL; it
-            /// grows with every distinct URL for the life of this client.
+            /// grows with every distinct URL for the life of this client. Concurrent, as the WebView
+            /// asks from several background threads at once.
             /// </summary>
-            private readonly IDictionary<string, bool> mLoadedUrls = new Dictionary<string, bool>();
+            private readonly IDictionary<string, bool> mLoadedUrls = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
 
 
             public client(String url, InterstitialAd interstitialAd, MainActivity mainActivity, bool adBlockEnabled)
@@ -157,13 +163,13 @@ namespace Wormate
 
 
 
-                    // On first sight the verdict is computed and stored; the ContainsKey check
-                    // keeps Add from throwing on a duplicate key.
+                    // On first sight the verdict is computed and stored; storing by index keeps a
+                    // duplicate key from throwing.
                     if(!mLoadedUrls.ContainsKey(url))
                     {
                         
                         bool ad = AdBlocker.isAd(url);
-                        mLoadedUrls.Add(url, ad);
+                        mLoadedUrls[url] = ad;
                         
                         return ad ? AdBlocker.createEmptyResource() : base.ShouldInterceptRequest(view, url); 
                                  
@@ -216,7 +222,7 @@ namespace Wormate
                         
 
                         bool ad = AdBlocker.isAd(url);
-                        mLoadedUrls.Add(url, ad);
+                        mLoadedUrls[url] = ad;
                         return ad ? AdBlocker.createEmptyResource() : base.ShouldInterceptRequest(view, request); 
                                                  
                     }
@@ -281,12 +287,12 @@ namespace Wormate
                 view.LoadUrl("javascript:(function() {var x=document.getElementsByClassName('mm-merchant');for (var i = 0; i < x.length; i++) {  x.item(i).style.display   = 'none';} x=document.getElementsByClassName('link');for (var i = 0; i < x.length; i++) {  x.item(i).style.display   = 'none';} document.getElementsByClassName('column-left')[0].style.display  = 'none'; document.getElementsByClassName('column-right')[0].style.display  = 'none'; document.getElementById('mm-skin-over').style.display  = 'none'; document.getElementById('mm-advice-cont').style.display  = 'none'; document.getElementById('final-share-vk').style.display  = 'none'; document.getElementById('final-share-fb').style.display  = 'none'; document.getElementsByClassName('settings-line')[0].style.display  = 'none'; document.getElementsByClassName('popup-sep')[0].style.display  = 'none'; })()");
 
                 // The page is shown 1500 ms after loading finishes, giving the script time to hide
-                // the panels first.
+                // the panels first; a load error's Gone stays, as Android finishes a failed page too.
                 Handler handler = new Handler();
                 
                 handler.PostDelayed(() =>
                 {
-                    view.Visibility = ViewStates.Visible;
+                    if (view.Visibility != ViewStates.Gone) view.Visibility = ViewStates.Visible;
                     handler.RemoveCallbacksAndMessages(null);
                     handler.Dispose();
                     handler = null;
@@ -370,8 +376,7 @@ namespace Wormate
             Window.AddFlags(WindowManagerFlags.Fullscreen);
             SetContentView(Resource.Layout.activity_main);
 
-            // These are process-wide events, so each new instance of this activity adds another
-            // set of handlers.
+            // These are process-wide events, so OnDestroy removes this instance's handlers again.
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
             AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
@@ -411,7 +416,7 @@ namespace Wormate
                    
                   // The interstitial is requested 60_000 ms (one minute) after start and shown by
                   // AdListener as soon as it loads.
-                  var handler = new Handler();
+                  handler = new Handler();
                   handler.PostDelayed(() =>
                   {
                       //start intertitial ad

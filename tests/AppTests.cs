@@ -148,6 +148,10 @@ public class AppTests
         activity.Stop();
         Assert.Contains("AdView destroyed", output.ToString());
         Assert.Contains("InterstitialAd disposed", output.ToString());
+        output.GetStringBuilder().Clear();
+        Launch(null).Stop();
+        Handler.Run(60_000);
+        Assert.DoesNotContain("InterstitialAd", output.ToString());
     }
 
     [Fact]
