@@ -370,8 +370,7 @@ namespace Wormate
             // Essentials must be initialised here, before OnResume reads Connectivity.
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
 
-            var actionBar = SupportActionBar;
-            actionBar.Hide();
+            SupportActionBar.Hide();
 
             Window.AddFlags(WindowManagerFlags.Fullscreen);
             SetContentView(Resource.Layout.activity_main);
@@ -382,7 +381,7 @@ namespace Wormate
             AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
 
             // Static so the client can hide it from its delayed callback.
-            spinner = (ProgressBar)FindViewById<ProgressBar>(Resource.Id.progressBar);
+            spinner = FindViewById<ProgressBar>(Resource.Id.progressBar);
 
 
             var web = FindViewById<WebView>(Resource.Id.webview);
@@ -411,8 +410,7 @@ namespace Wormate
             timer = new System.Timers.Timer();
            
              adView = this.FindViewById<AdView>(Resource.Id.adView);
-             var adRequestBuilder = new AdRequest.Builder();
-                   adView.LoadAd(adRequestBuilder.Build());
+                   adView.LoadAd(new AdRequest.Builder().Build());
                    
                   // The interstitial is requested 60_000 ms (one minute) after start and shown by
                   // AdListener as soon as it loads.
@@ -427,8 +425,7 @@ namespace Wormate
 
                           mInterstitialAd = new InterstitialAd(this);
                           mInterstitialAd.AdUnitId = GetString(Resource.String.intertitialAdId2);
-                          var adRequestBuilderInterstitial = new AdRequest.Builder();
-                          mInterstitialAd.LoadAd(adRequestBuilderInterstitial.Build());
+                          mInterstitialAd.LoadAd(new AdRequest.Builder().Build());
                           mInterstitialAd.AdListener = new AdListener(this, mInterstitialAd);
 
 
