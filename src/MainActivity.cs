@@ -77,12 +77,12 @@ namespace Wormate
         /// </summary>
         class AdListener : Android.Gms.Ads.AdListener
         {
-            MainActivity that;
+            MainActivity _mainActivity;
             InterstitialAd _interstitialAd;
 
-            public AdListener(MainActivity t,Android.Gms.Ads.InterstitialAd interstitialAd)
+            public AdListener(MainActivity mainActivity,Android.Gms.Ads.InterstitialAd interstitialAd)
             {
-                this.that = t;
+                this._mainActivity = mainActivity;
                 this._interstitialAd = interstitialAd;
             }         
 
@@ -302,14 +302,14 @@ namespace Wormate
                
 
                 // The spinner is removed at 4000 ms, after the page is already visible at 1500 ms.
-                Handler handler2 = new Handler();
+                Handler spinnerHandler = new Handler();
 
-                handler2.PostDelayed(() =>
+                spinnerHandler.PostDelayed(() =>
                 {
                     MainActivity.spinner.Visibility = ViewStates.Gone;
-                    handler2.RemoveCallbacksAndMessages(null);
-                    handler2.Dispose();
-                    handler2 = null;
+                    spinnerHandler.RemoveCallbacksAndMessages(null);
+                    spinnerHandler.Dispose();
+                    spinnerHandler = null;
                 }, 4000);
 
 
